@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using DORLELIO.Client.API;
 using System.Runtime.InteropServices;
 using System.Security;
 

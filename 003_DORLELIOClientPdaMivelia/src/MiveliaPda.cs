@@ -3,7 +3,6 @@ using System.Xml;
 using System.IO;
 using System.Text;
 using DORLELIO.Client;
-using DORLELIO.Client.Pda.Common;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Security;

@@ -1,7 +1,6 @@
 using log4net;
 using DORLELIO.Client.Message;
 using DORLELIO.Client.Pda;
-using DORLELIO.Client.Util;
 
 namespace DORLELIO.Client.Manager
 {
