@@ -29,6 +29,8 @@ namespace PdaRelay.Tests
             File.WriteAllText(Path.Combine(Dir, "pda_setting.xml"),
                 "<PdaSetting><SocketTimeout>5</SocketTimeout>"
                 + "<PdaType>DORLELIO.Client.Pda.Mivelia.MiveliaPda, DORLELIO.Client.Pda.Mivelia</PdaType></PdaSetting>");
+            File.WriteAllText(Path.Combine(Dir, "restaurant_client_setting.xml"),
+                "<Setting><PdaSetting><SocketTimeout>5</SocketTimeout></PdaSetting></Setting>");
             Enter();
         }
 

@@ -1,0 +1,92 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DORLELIO.Client.Manager;
+using DORLELIO.Client.Message;
+
+namespace PdaRelay.Tests
+{
+    /// <summary>
+    /// Plays a POS station: connects to the relay on port 8877 and answers one request at a time.
+    /// </summary>
+    sealed class PosStation : IDisposable
+    {
+        private static bool started;
+        private static PosStation shared;
+        private readonly TcpClient client;
+
+        /// <summary>The station that stays connected for the whole run.</summary>
+        public static PosStation Shared
+        {
+            get { return shared ?? (shared = new PosStation()); }
+        }
+
+        public PosStation()
+        {
+            if (!started)
+            {
+                PdaSocketServer.GetInstance().Start();
+                started = true;
+            }
+            int connected = Count("已连接无限点菜接口服务器");
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    client = new TcpClient("127.0.0.1", 8877);
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(50);
+                }
+            }
+            for (int i = 0; i < 100 && Count("已连接无限点菜接口服务器") == connected; i++)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Takes the next request and sends the answer that respond makes of it.</summary>
+        public Task<string> Answer(Func<string, string> respond)
+        {
+            return Task.Run(() =>
+            {
+                byte[] buffer = new byte[65536];
+                int read = client.GetStream().Read(buffer, 0, buffer.Length);
+                string request = Encoding.UTF8.GetString(buffer, 0, read);
+                string response = respond(request);
+                if (response != null)
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(response);
+                    client.GetStream().Write(bytes, 0, bytes.Length);
+                }
+                return request;
+            });
+        }
+
+        public static string Response(string code, string extra = "")
+        {
+            return "<PosResponse><RequestId>1</RequestId><ResultCode>" + code
+                + "</ResultCode><ResultText>text</ResultText>" + extra + "</PosResponse>";
+        }
+
+        public static int Count(string text)
+        {
+            string messages = MessageManager.GetInstance().GetMessages();
+            int count = 0;
+            for (int i = messages.IndexOf(text); i >= 0; i = messages.IndexOf(text, i + 1))
+            {
+                count++;
+            }
+            return count;
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+        }
+    }
+}
