@@ -415,12 +415,14 @@ namespace DORLELIO.Client.Pda.Mivelia
                 {
                     return true;
                 }
-                // Request 10 (login) only records the DL.txt path, and 11 (exit restore) is
-                // ignored. Both return false, so the caller takes no further action.
+                // Request 10 (login) is answered in DL.txt itself and the station is told; 11 (exit
+                // restore) is ignored. Both return false, so the caller takes no further action.
                 if (pdaRequestParam == 10)
                 {
                     //登陆微收银
                     loginFileName = setting.WxFileDir + "\\TXT\\DL.txt"; //微收银回复文本文档的路径
+                    ProcessWxLoginCommand(loginFileName);
+                    SendMessageToWx();
                     return false;
                 }
                 if (pdaRequestParam == 11)   //退出还原系统时
@@ -477,6 +479,14 @@ namespace DORLELIO.Client.Pda.Mivelia
                         // password in 16–23.
                         waiter = strTopTable.Substring(11, 4).Trim();
                         string password = strTopTable.Substring(16, 8).Trim();
+                        // A blank password is a logout, answered here and not sent to the server.
+                        if (password == "")
+                        {
+                            LogoutPdaUser();
+                            SendMessageToWx();
+                            xmlMsg = "";
+                            break;
+                        }
 
                         xmlMsg = "<PosRequest type=\"Login\"><RequestId>" + requestId
                             + "</RequestId><Waiter>" + XmlText(waiter) + "</Waiter><Password>" + XmlText(password) + "</Password></PosRequest>\0";
@@ -727,10 +737,9 @@ namespace DORLELIO.Client.Pda.Mivelia
             {
                 for (iChild = 0; iChild < (root.ChildNodes[3].ChildNodes.Count); iChild++)
                 {
-                    // Each table line is the name cut to 4 chars, then the same name cut to 10
-                    // chars, then the literal "01". Substring(0, 4) throws when PadString returns
-                    // fewer than 4 chars, which happens when a name holds three or more CJK chars.
-                    strTableData = strTableData + PadString(root.ChildNodes[3].ChildNodes[iChild].InnerText.Trim(), 4, ' ', false).Substring(0, 4) + PadString(root.ChildNodes[3].ChildNodes[iChild].InnerText.Trim(), 10, ' ', false).Substring(0, 10) + "01\r\n";
+                    // Each table line is the name cut to 4 bytes, then the same name cut to 10
+                    // bytes, then the literal "01"; the cuts count GB2312 bytes, as PadString pads.
+                    strTableData = strTableData + PdaUtil.bSubstring(PadString(root.ChildNodes[3].ChildNodes[iChild].InnerText.Trim(), 4, ' ', false), 0, 4) + PdaUtil.bSubstring(PadString(root.ChildNodes[3].ChildNodes[iChild].InnerText.Trim(), 10, ' ', false), 0, 10) + "01\r\n";
                 }
             }
             logger.Info("初始化桌台（包房）列表：" + Environment.NewLine + strTableData);
