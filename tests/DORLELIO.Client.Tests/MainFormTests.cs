@@ -20,7 +20,7 @@ namespace PdaRelay.Tests
         {
             Station.Enter();
             Station.Write("T31.txt", "DL   001\r\n           0007 secret  \r\n");
-            PosStation pos = PosStation.Shared;
+            PosStation pos = PosStation.Current;
             // As at the program's start, no request is held when the station's first message comes.
             PdaManager.GetInstance().PdaMessageManager.CreatePdaMessage(null);
             using (Window window = new Window())

@@ -5,6 +5,9 @@ namespace PdaRelay.Tests
 {
     public class MiveliaTests
     {
+        /// <summary>A dish line's blanks up to byte 74, after its taste field.</summary>
+        private const string Spaces43 = "                                           ";
+
         private static Joined Mivelia()
         {
             return new Joined(() => new MiveliaPda());
@@ -33,6 +36,90 @@ namespace PdaRelay.Tests
                 Assert.Equal("DL   001\r\n1 \r\n注销成功\r\n", Station.Read("R61.txt"));
                 Assert.Equal("", part.Queued);
                 Assert.True(part.Window.Told(61));
+            }
+        }
+
+        [Theory]
+        [InlineData("LBKX")]
+        [InlineData("ZDCX")]
+        public void Query_IsAnsweredLocally_ToTheStationOfTheFirstMessage(string command)
+        {
+            using (Joined part = Mivelia())
+            {
+                Assert.True(part.Request(62, command + " 001\r\nA01    \r\n"));
+                Assert.Equal(command + " 001\r\n\r\n", Station.Read("R62.txt"));
+                Assert.Equal("", part.Queued);
+                Assert.True(part.Window.Told(62));
+            }
+        }
+
+        [Theory]
+        [InlineData("DL   001\r\n           0007 secret  \r\n",
+            "<PosRequest type=\"Login\"><Waiter>0007</Waiter><Password>secret</Password></PosRequest>")]
+        [InlineData("KT   001\r\nA01 040007 \r\n",
+            "<PosRequest type=\"Register\"><Waiter>0007</Waiter><TableNo>A01</TableNo><GuestQuantity>04</GuestQuantity></PosRequest>")]
+        [InlineData("HT   001\r\nA01     B01    \r\n",
+            "<PosRequest type=\"MoveTable\"><Waiter>001</Waiter><FromTableNo>A01</FromTableNo><ToTableNo>B01</ToTableNo></PosRequest>")]
+        [InlineData("BT   001\r\nA01     B01    \r\n",
+            "<PosRequest type=\"UnionTable\"><Waiter>001</Waiter><UnionTableNo>B01</UnionTableNo><UnionTableNo>A01</UnionTableNo></PosRequest>")]
+        [InlineData("DC   001\r\ntitle\r\nA01     10001 2    加急|001002 " + Spaces43 + "\r\n",
+            "<PosRequest type=\"OrderDish\"><Waiter>001</Waiter><TableNo>A01</TableNo><OpenTable>true</OpenTable><Dish><ProductCode>10001</ProductCode>"
+            + "<Quantity>2</Quantity><Price>-1</Price><Waiter>001</Waiter><TasteDemand>少辣不要葱加急</TasteDemand><Note></Note></Dish></PosRequest>")]
+        [InlineData("DC   001\r\ntitle\r\nA01     10001 1    001         " + Spaces43 + "\r\n",
+            "<PosRequest type=\"OrderDish\"><Waiter>001</Waiter><TableNo>A01</TableNo><OpenTable>true</OpenTable><Dish><ProductCode>10001</ProductCode>"
+            + "<Quantity>1</Quantity><Price>-1</Price><Waiter>001</Waiter><TasteDemand>少辣;</TasteDemand><Note></Note></Dish></PosRequest>")]
+        [InlineData("TC   001\r\nA01     10001      1             太咸        \r\n",
+            "<PosRequest type=\"ReverseDish\"><Waiter>001</Waiter><TableNo>A01</TableNo><Dish><ProductCode>10001</ProductCode>"
+            + "<Quantity>1</Quantity><Note>太咸</Note></Dish></PosRequest>")]
+        public void Request_BuildsThePosRequest(string file, string xml)
+        {
+            using (Joined part = Mivelia())
+            {
+                Assert.True(part.Request(63, file));
+                Assert.Equal(xml + "\0", Station.WithoutId(part.Queued));
+            }
+        }
+
+        [Theory]
+        [InlineData("Login", "210", "\r\n1 0007\r\n")]
+        [InlineData("Login", "510", "\r\n0 密码错误\r\n")]
+        [InlineData("Login", "511", "\r\n0 帐户错误\r\n")]
+        [InlineData("Register", "220", "\r\n开台成功!\r\n")]
+        [InlineData("Register", "520", "\r\n开台-桌台未到\r\n")]
+        [InlineData("Register", "521", "\r\n开台-桌台在用\r\n")]
+        [InlineData("Register", "522", "\r\n开台-桌台已经被预订\r\n")]
+        [InlineData("Register", "523", "\r\n开台-桌台未清\r\n")]
+        [InlineData("Register", "999", "")]
+        [InlineData("MoveTable", "250", "\r\n换台成功！\r\n")]
+        [InlineData("MoveTable", "550", "\r\n转台-原始桌台不存在\r\n")]
+        [InlineData("MoveTable", "551", "\r\n转台-目标桌台不存在\r\n")]
+        [InlineData("MoveTable", "552", "\r\n转台-原始桌台没有被使用\r\n")]
+        [InlineData("MoveTable", "553", "\r\n转台-目标桌台禁用中\r\n")]
+        [InlineData("UnionTable", "260", "\r\n并台成功\r\n ")]
+        [InlineData("UnionTable", "560", "\r\n并台-目标桌台不存在\r\n")]
+        [InlineData("UnionTable", "561", "\r\n并台-目标桌台未被使用\r\n")]
+        [InlineData("UnionTable", "562", "\r\n并台-子桌台不存在\r\n")]
+        [InlineData("UnionTable", "563", "\r\n并台-子桌台未被使用\r\n")]
+        [InlineData("OrderDish", "230", "\r\n点菜成功\r\n")]
+        [InlineData("OrderDish", "530", "\r\n点菜-桌台不存在\r\n")]
+        [InlineData("OrderDish", "531", "\r\n点菜-桌台没有客人消费\r\n")]
+        [InlineData("OrderDish", "532", "\r\n点菜-商品编码错误\r\n")]
+        [InlineData("OrderDish", "533", "\r\n点菜-商品已经禁用\r\n")]
+        [InlineData("ReverseDish", "240", "\r\n退菜成功\r\n")]
+        [InlineData("ReverseDish", "540", "\r\n退菜-台号不存在\r\n")]
+        [InlineData("ReverseDish", "541", "\r\n退菜-台号错误\r\n")]
+        [InlineData("ReverseDish", "542", "\r\n要退的菜不存在\r\n")]
+        [InlineData("ReverseDish", "543", "\r\n要退的菜不存在\r\n")]
+        [InlineData("ReverseDish", "544", "\r\n没有足够数量可退的菜\r\n")]
+        [InlineData("TableBill", "200", "\r\n未知的操作命令")]
+        public void Answer_WritesTheTextOfItsCode_AndTellsTheStation(string type, string code, string text)
+        {
+            using (Joined part = Mivelia())
+            {
+                part.Request(64, "DL   001\r\n           0007 secret  \r\n");
+                part.Pda.ProcessResResponse(type, PosStation.Response(code));
+                Assert.Equal("DL   001" + text, Station.Read("R64.txt"));
+                Assert.True(part.Window.Told(64));
             }
         }
 

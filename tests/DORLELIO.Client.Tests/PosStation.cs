@@ -14,13 +14,14 @@ namespace PdaRelay.Tests
     sealed class PosStation : IDisposable
     {
         private static bool started;
-        private static PosStation shared;
+        private static PosStation current;
         private readonly TcpClient client;
 
-        /// <summary>The station that stays connected for the whole run.</summary>
-        public static PosStation Shared
+        /// <summary>The station the relay answers through; a test may put another in its place.</summary>
+        public static PosStation Current
         {
-            get { return shared ?? (shared = new PosStation()); }
+            get { return current ?? (current = new PosStation()); }
+            set { current = value; }
         }
 
         public PosStation()
@@ -65,6 +66,14 @@ namespace PdaRelay.Tests
                 }
                 return request;
             });
+        }
+
+        /// <summary>What the relay has sent to this station and nobody has read.</summary>
+        public string Unread()
+        {
+            byte[] buffer = new byte[client.Available];
+            client.GetStream().Read(buffer, 0, buffer.Length);
+            return Encoding.UTF8.GetString(buffer);
         }
 
         public static string Response(string code, string extra = "")

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using DORLELIO.Client.Manager;
@@ -24,6 +25,27 @@ namespace PdaRelay.Tests
                 posted.Add(m.LParam.ToInt32());
             }
             base.WndProc(ref m);
+        }
+
+        /// <summary>Runs action, closing each modal box it opens on this thread.</summary>
+        public static void DismissingDialogs(Action action)
+        {
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>()))
+                    {
+                        if (form.Modal)
+                        {
+                            form.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                action();
+            }
         }
 
         /// <summary>Pumps this thread's messages until n is posted back, for up to two seconds.</summary>
