@@ -35,6 +35,9 @@ namespace StationStandIn
         {
             this.relayHandle = relayHandle;
             Text = "WX";
+            // Beside the relay's window, not over it.
+            StartPosition = FormStartPosition.Manual;
+            Location = new System.Drawing.Point(340, 22);
             timer.Interval = 200;
             timer.Tick += Poll;
         }
