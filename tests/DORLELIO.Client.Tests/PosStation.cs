@@ -50,8 +50,11 @@ namespace PdaRelay.Tests
             }
         }
 
-        /// <summary>Takes the next request and sends the answer that respond makes of it.</summary>
-        public Task<string> Answer(Func<string, string> respond)
+        /// <summary>
+        /// Takes the next request and sends the answer that respond makes of it; with split, its
+        /// first split bytes go alone and the rest a moment later.
+        /// </summary>
+        public Task<string> Answer(Func<string, string> respond, int split = 0)
         {
             return Task.Run(() =>
             {
@@ -62,7 +65,9 @@ namespace PdaRelay.Tests
                 if (response != null)
                 {
                     byte[] bytes = Encoding.UTF8.GetBytes(response);
-                    client.GetStream().Write(bytes, 0, bytes.Length);
+                    client.GetStream().Write(bytes, 0, split);
+                    Thread.Sleep(split > 0 ? 300 : 0);
+                    client.GetStream().Write(bytes, split, bytes.Length - split);
                 }
                 return request;
             });

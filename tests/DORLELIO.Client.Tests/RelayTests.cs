@@ -30,6 +30,21 @@ namespace PdaRelay.Tests
         }
 
         [Fact]
+        public void ReplySplitAcrossPackets_IsReadWhole()
+        {
+            Station.Enter();
+            string init = PosStation.Response("200", "<TableNos><TableNo code=\"B01\">牡丹厅</TableNo></TableNos><ProductTypes/><Dishes/>");
+            // The first part ends inside the table name's first character.
+            int split = System.Text.Encoding.UTF8.GetByteCount(init.Substring(0, init.IndexOf("牡"))) + 1;
+
+            PdaManager.GetInstance().Pda.SendRequestToRes("Init");
+            var answered = PosStation.Current.Answer(request => init, split);
+            Assert.True(PdaSocketServer.GetInstance().ProcessNewPdaMessage());
+            answered.Wait();
+            Assert.Equal("牡丹牡丹厅    01\r\n", Station.Read("包房名称表.txt"));
+        }
+
+        [Fact]
         public void StationThatFails_IsDropped_WhileAnotherStays()
         {
             Station.Enter();

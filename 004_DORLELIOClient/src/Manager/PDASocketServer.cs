@@ -3,10 +3,12 @@ using DORLELIO.Client.Message;
 using DORLELIO.Client.Model;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using DORLELIO.Client.Pda;
 using System.Data;
 
@@ -108,7 +110,11 @@ namespace DORLELIO.Client.Manager
                 AddMessage("客户端[" + ((IPEndPoint)client.RemoteEndPoint).Address + "]已连接无限点菜接口服务器");
 
                 logger.Info("客户端[" + ((IPEndPoint)client.RemoteEndPoint).Address + "]已连接无限点菜接口服务器");
-                clients.Add(client);
+                // The relay walks and trims the list on the window's thread.
+                lock (clients)
+                {
+                    clients.Add(client);
+                }
             }
 
         }
@@ -141,25 +147,37 @@ namespace DORLELIO.Client.Manager
                     int errorClientCount = 0;
 
                     List<Socket> removeClients = new List<Socket>();
+                    Socket[] stations;
+                    lock (clients)
+                    {
+                        stations = clients.ToArray();
+                    }
                     // The first station that both sends and receives without a SocketException
                     // ends the loop, so later stations are not tried.
-                    foreach (Socket client in clients)
+                    foreach (Socket client in stations)
                     {
                         try
                         {
                             client.Send(Encoding.UTF8.GetBytes(messageToRES));
-                            // One receive call reads at most 1024000 bytes; a longer reply, or one
-                            // split across packets, arrives cut short.
                             byte[] result = new byte[1024000];
 
                             int bSum = client.Receive(result);
 
-                            // Decodes the whole buffer, trailing zero bytes included; the cut
-                            // below keeps text up to the last '>'. With no '>' in the reply, the
-                            // result is an empty string.
-                            string strResult = Encoding.UTF8.GetString(result);
+                            // A reply split across packets is read on until it holds a whole XML
+                            // document, or the station closes the connection.
+                            MemoryStream reply = new MemoryStream();
+                            reply.Write(result, 0, bSum);
+                            while (bSum > 0 && !IsWholeReply(Encoding.UTF8.GetString(reply.ToArray())))
+                            {
+                                bSum = client.Receive(result);
+                                reply.Write(result, 0, bSum);
+                            }
 
-                            strResult = strResult.Trim().Substring(0, strResult.LastIndexOf(">") + 1);
+                            // Decodes the bytes received; the cut below keeps text up to the last
+                            // '>'. With no '>' in the reply, the result is an empty string.
+                            string strResult = Encoding.UTF8.GetString(reply.ToArray());
+
+                            strResult = strResult.Substring(0, strResult.LastIndexOf(">") + 1).Trim();
 
 
                             logger.Info("Res返回信息-->" + Environment.NewLine + strResult);
@@ -184,7 +202,7 @@ namespace DORLELIO.Client.Manager
                         }
                     }
 
-                    if (clients.Count != 0 && errorClientCount == clients.Count)
+                    if (stations.Length != 0 && errorClientCount == stations.Length)
                     {
                         AddMessage("Pda消息发往RES失败, 可能已断网,或者是没有打开餐娱客户端");
 
@@ -193,12 +211,16 @@ namespace DORLELIO.Client.Manager
 
 
                     // Never drops the last station, even a failed one, so the list always keeps at
-                    // least one socket once any has connected.
+                    // least one socket once any has connected; a dropped station is closed.
                     foreach (Socket client in removeClients)
                     {
-                        if (clients.Count > 1)
+                        lock (clients)
                         {
-                            clients.Remove(client);
+                            if (clients.Count > 1)
+                            {
+                                clients.Remove(client);
+                                client.Close();
+                            }
                         }
                     }
                 }
@@ -208,6 +230,24 @@ namespace DORLELIO.Client.Manager
             catch (Exception ex)
             {
                 logger.Error("", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// A reply is whole once its text up to the last '>' reads as one XML document.
+        /// </summary>
+        private static bool IsWholeReply(string reply)
+        {
+            try
+            {
+                XmlDocument document = new XmlDocument();
+                document.XmlResolver = null;
+                document.LoadXml(reply.Substring(0, reply.LastIndexOf(">") + 1));
+                return true;
+            }
+            catch (XmlException)
+            {
                 return false;
             }
         }
