@@ -161,17 +161,17 @@ namespace DORLELIO.Client.Pda.Oblarel
       String deviceId = "";
 
 
+      StreamReader sr = null;
       try
       {
-        StreamReader sr;
         sr = new StreamReader(this.requestFileName, Encoding.GetEncoding("GB2312"));
 
         String requestId = CreateRequestId();
 
         string tmp = sr.ReadLine();
         // The first line is a fixed-width header: columns 0-3 hold the command type and columns
-        // 5-7 the device number. A line shorter than 8 characters throws, and the catch below logs
-        // it and returns false without answering WX.
+        // 5-7 the device number. A line shorter than 8 characters throws, and the catch below closes
+        // the file, logs it and returns false without answering WX.
         string msgType = tmp.Substring(0, 4).Trim(); // 前四位是类型
         deviceId = tmp.Substring(5, 3).Trim(); // 第6到8是PDA的Device编号
 
@@ -192,7 +192,9 @@ namespace DORLELIO.Client.Pda.Oblarel
               this.LogoutPdaUser(deviceId);
               UpdateLogonUserDic(deviceId, "");
               SendMessageToWx(messageParam);
-              break;
+              // Answered here, so nothing is queued to the POS.
+              sr.Close();
+              return false;
             }
             UpdateLogonUserDic(deviceId, userId);
             // The device's mapped value was just set to userId above, so the waiter name sent is
@@ -442,8 +444,7 @@ namespace DORLELIO.Client.Pda.Oblarel
         sr.Close();
 
         // Only a recognised POS request type is forwarded; empty types and DX go to the local
-        // "unsupported command" reply. For DL this also covers a logout, so a logout is queued to
-        // the POS with an empty XmlRequestMessage.
+        // "unsupported command" reply.
         if (userAccount != "" && userAccount != "DX")
         {
           // XML发送到传输中心
@@ -467,6 +468,10 @@ namespace DORLELIO.Client.Pda.Oblarel
       }
       catch (Exception ex)
       {
+        if (sr != null)
+        {
+          sr.Close();
+        }
         logger.Error("", ex);
         return false;
       }
@@ -491,7 +496,7 @@ namespace DORLELIO.Client.Pda.Oblarel
         string passWord = msg.Substring(5).Trim();
 
         string result;
-        if (userId == "0000" && passWord == "PASSWORD_PLACEHOLDER")
+        if (userId == setting.LoginUserId && passWord == setting.LoginPassword)
         {
           result = "1"; // 帐号密码正确
         }

@@ -14,5 +14,25 @@ namespace DORLELIO.Client.Pda.Oblarel
             get { return autoOpenTable; }
             set { autoOpenTable = value; }
         }
+
+        private string loginUserId = "0000";
+        /// <summary>
+        /// 基站登录检查的帐号
+        /// </summary>
+        public string LoginUserId
+        {
+            get { return loginUserId; }
+            set { loginUserId = value; }
+        }
+
+        private string loginPassword = "PASSWORD_PLACEHOLDER";
+        /// <summary>
+        /// 基站登录检查的密码
+        /// </summary>
+        public string LoginPassword
+        {
+            get { return loginPassword; }
+            set { loginPassword = value; }
+        }
     }
 }

@@ -349,7 +349,7 @@ namespace DORLELIO.Client.Pda.Mivelia
                 string strMm = strDL.Substring(0, 4).Trim();
                 string strUid = strDL.Substring(5).Trim();
                 string strInfo;
-                if (strMm == "0000" && strUid == "demo_user")
+                if (strMm == setting.LoginPassword && strUid == setting.LoginUserId)
                 {
                     strInfo = "1";
                 }
@@ -484,8 +484,8 @@ namespace DORLELIO.Client.Pda.Mivelia
                         {
                             LogoutPdaUser();
                             SendMessageToWx();
-                            xmlMsg = "";
-                            break;
+                            readRequestTXT.Close();
+                            return false;
                         }
 
                         xmlMsg = "<PosRequest type=\"Login\"><RequestId>" + requestId

@@ -24,5 +24,25 @@ namespace DORLELIO.Client.Pda.Mivelia
             get { return wxFileDir; }
             set { wxFileDir = value; }
         }
+
+        private string loginPassword = "0000";
+        /// <summary>
+        /// 基站登录检查的密码（DL.txt的前4位）
+        /// </summary>
+        public string LoginPassword
+        {
+            get { return loginPassword; }
+            set { loginPassword = value; }
+        }
+
+        private string loginUserId = "demo_user";
+        /// <summary>
+        /// 基站登录检查的帐号（DL.txt第6位起）
+        /// </summary>
+        public string LoginUserId
+        {
+            get { return loginUserId; }
+            set { loginUserId = value; }
+        }
     }
 }

@@ -28,11 +28,32 @@ namespace PdaRelay.Tests
         }
 
         [Fact]
+        public void StationLoginCheck_TakesTheAccountFromTheSetting()
+        {
+            string file = System.IO.Path.Combine(Station.Dir, "mivelia_setting.xml");
+            System.IO.File.WriteAllText(file, "<MiveliaSetting><WxFileDir>" + System.IO.Path.Combine(Station.Dir, "BL47")
+                + "</WxFileDir><LoginPassword>1234</LoginPassword><LoginUserId>counter</LoginUserId></MiveliaSetting>");
+            try
+            {
+                using (Joined part = Mivelia())
+                {
+                    Station.Write("DL.txt", "1234 counter");
+                    part.Pda.ProcessWxMessage(Station.Post(10));
+                    Assert.Equal("1", Station.Read("DL.txt"));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void LoginWithBlankPassword_LogsOutLocally_AndSendsNothingToThePos()
         {
             using (Joined part = Mivelia())
             {
-                part.Request(61, "DL   001\r\n           0007         \r\n");
+                Assert.False(part.Request(61, "DL   001\r\n           0007         \r\n"));
                 Assert.Equal("DL   001\r\n1 \r\n注销成功\r\n", Station.Read("R61.txt"));
                 Assert.Equal("", part.Queued);
                 Assert.True(part.Window.Told(61));

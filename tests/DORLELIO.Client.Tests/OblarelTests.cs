@@ -39,11 +39,31 @@ namespace PdaRelay.Tests
         }
 
         [Fact]
+        public void StationLoginCheck_TakesTheAccountFromTheSetting()
+        {
+            string file = System.IO.Path.Combine(Station.Dir, "oblarel_setting.xml");
+            System.IO.File.WriteAllText(file, "<OblarelSetting><LoginUserId>0001</LoginUserId><LoginPassword>counter</LoginPassword></OblarelSetting>");
+            try
+            {
+                using (Joined part = Oblarel())
+                {
+                    Station.Write("DL.txt", "0001 counter");
+                    part.Pda.ProcessWxMessage(Station.Post(10));
+                    Assert.Equal("1", Station.Read("DL.txt"));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Logout_IsAnsweredLocally_AndRecordedInLogonUserDic()
         {
             using (Joined part = Oblarel())
             {
-                part.Request(72, "DL   009\r\n          0008        \r\n");
+                Assert.False(part.Request(72, "DL   009\r\n          0008        \r\n"));
                 Assert.Equal("DL   009\r\n  注销成功\r\n", Station.Read("R72.txt"));
                 Assert.Equal("", part.Queued);
                 Assert.Contains("009," + Environment.NewLine, Station.Read("LogonUserDic.txt"));
