@@ -652,7 +652,7 @@ namespace DORLELIO.Client.Pda.Oblarel
         {
           // Dish lines are fixed width: 5-digit zero-padded code, 2-digit type, 18-column name,
           // the price four times in 8 right-aligned columns, the unit four times in 4 columns, 30
-          // blanks, then a 4-character short name. For example price 12.5 is written "   12.50". A
+          // blanks, then a short name cut to 4 bytes. For example price 12.5 is written "   12.50". A
           // missing element or a price that is not a number throws, and the catch reports the
           // whole conversion as failed even if earlier files were already written.
           stringBuilder.AppendLine(
@@ -668,7 +668,7 @@ namespace DORLELIO.Client.Pda.Oblarel
             PdaUtil.PadString(dishNode.SelectSingleNode("Unit").InnerText.Trim(), 4, ' ', false) +
             PdaUtil.PadString(dishNode.SelectSingleNode("Unit").InnerText.Trim(), 4, ' ', false) +
             "".PadRight(30) +
-            PdaUtil.PadString(dishNode.SelectSingleNode("ShortName").InnerText.Trim(), 4, ' ', false).Substring(0, 4)  //缩写
+            PdaUtil.bSubstring(PdaUtil.PadString(dishNode.SelectSingleNode("ShortName").InnerText.Trim(), 4, ' ', false), 0, 4)  //缩写
             );
         }
 

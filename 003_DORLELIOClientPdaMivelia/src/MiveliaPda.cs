@@ -624,8 +624,6 @@ namespace DORLELIO.Client.Pda.Mivelia
                     default:
                         break;
                 }
-                // The reader is closed only on the success path. When an exception is thrown it
-                // stays open until collected.
                 if (readRequestTXT != null)
                 {
                     readRequestTXT.Close();
@@ -642,6 +640,10 @@ namespace DORLELIO.Client.Pda.Mivelia
             }
             catch (Exception ex)
             {
+                if (readRequestTXT != null)
+                {
+                    readRequestTXT.Close();
+                }
                 logger.Error("", ex);
                 return false;
             }
@@ -757,8 +759,8 @@ namespace DORLELIO.Client.Pda.Mivelia
                     // Dish line fields in order: code (5, zero-filled left), type id (2,
                     // zero-filled left), name (20 bytes), price with two decimals (9,
                     // right-aligned), unit written twice (4 each), a "0" flag, 45 blanks, and
-                    // short name (10). Only code and short name are cut to width, so longer values
-                    // shift every later column. decimal.Parse uses the current culture, and a
+                    // short name (10 bytes). Only code and short name are cut to width, so longer
+                    // values shift every later column. decimal.Parse uses the current culture, and a
                     // missing child element makes Item(0) null, which throws.
                     strDishListData = strDishListData + PadString(root.ChildNodes[5].ChildNodes[iChild].SelectNodes("ProductCode").Item(0).InnerText.Trim(), 5, '0', true).Substring(0, 5)
                         + PadString(root.ChildNodes[5].ChildNodes[iChild].SelectNodes("ProductTypeId").Item(0).InnerText.Trim(), 2, '0', true)
@@ -768,7 +770,7 @@ namespace DORLELIO.Client.Pda.Mivelia
                         + PadString(root.ChildNodes[5].ChildNodes[iChild].SelectNodes("Unit").Item(0).InnerText.Trim(), 4, ' ', false)
                         + "0"
                         + "".PadRight(45)
-                        + PadString(root.ChildNodes[5].ChildNodes[iChild].SelectNodes("ShortName").Item(0).InnerText.Trim(), 10, ' ', true).Substring(0, 10)
+                        + PdaUtil.bSubstring(PadString(root.ChildNodes[5].ChildNodes[iChild].SelectNodes("ShortName").Item(0).InnerText.Trim(), 10, ' ', true), 0, 10)
                         + "\r\n";
                 }
             }
@@ -815,7 +817,7 @@ namespace DORLELIO.Client.Pda.Mivelia
                         // The substring is taken from the original ids, not the trimmed part after
                         // the bar. The count is floored to whole 3-char codes, so "|001002" gives
                         // two lookups. A code missing from tastesDic throws KeyNotFoundException,
-                        // which the catch turns into an empty result, losing the note as well.
+                        // and the catch passes the field on as free text.
                         tastes += tastesDic[ids.Substring(ids.IndexOf('|') + idCount * 3 + 1, 3)];  
                     }
                 }
@@ -842,7 +844,7 @@ namespace DORLELIO.Client.Pda.Mivelia
             catch(Exception e)
             {
                 logger.Error("口味信息转化失败:"+e.Message);
-                return "";
+                return ids.Trim();
             }
         }
         private Dictionary<string, string> tastesDic = null;

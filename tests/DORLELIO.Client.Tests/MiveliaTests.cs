@@ -117,7 +117,7 @@ namespace PdaRelay.Tests
         }
 
         [Fact]
-        public void Init_CutsChineseTableNamesByBytes_AndWritesAllThreeFiles()
+        public void Init_CutsChineseNamesByBytes_AndWritesAllThreeFiles()
         {
             using (Joined part = Mivelia())
             {
@@ -125,10 +125,13 @@ namespace PdaRelay.Tests
                     "<TableNos><TableNo code=\"B01\">牡丹厅</TableNo><TableNo code=\"A01\">A1</TableNo></TableNos>"
                     + "<ProductTypes><ProductType><Id>1</Id><Name>热菜</Name></ProductType></ProductTypes>"
                     + "<Dishes><Dish><ProductCode>101</ProductCode><ProductTypeId>1</ProductTypeId><ProductName>宫保鸡丁</ProductName>"
-                    + "<Price>28</Price><Unit>份</Unit><ShortName>GBJD</ShortName></Dish></Dishes>"));
+                    + "<Price>28</Price><Unit>份</Unit><ShortName>GBJD</ShortName></Dish>"
+                    + "<Dish><ProductCode>201</ProductCode><ProductTypeId>1</ProductTypeId><ProductName>拍黄瓜</ProductName>"
+                    + "<Price>12</Price><Unit>盘</Unit><ShortName>黄瓜</ShortName></Dish></Dishes>"));
 
                 Assert.Equal("牡丹牡丹厅    01\r\nA1  A1        01\r\n", Station.Read("包房名称表.txt"));
                 Assert.StartsWith("0010101宫保鸡丁", Station.Read("菜品表.TXT"));
+                Assert.EndsWith("      黄瓜\r\n", Station.Read("菜品表.TXT"));
                 Assert.Equal("01热菜      \r\n", Station.Read("菜品类别表.TXT"));
             }
         }

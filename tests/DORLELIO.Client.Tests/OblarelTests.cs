@@ -152,7 +152,7 @@ namespace PdaRelay.Tests
         }
 
         [Fact]
-        public void Init_WritesTheThreeBaseFiles()
+        public void Init_WritesTheThreeBaseFiles_CuttingChineseShortNamesByBytes()
         {
             using (Joined part = Oblarel())
             {
@@ -160,12 +160,16 @@ namespace PdaRelay.Tests
                     "<TableNos><TableNo code=\"B01\">牡丹厅</TableNo></TableNos>"
                     + "<ProductTypes><ProductType><Id>1</Id><Name>热菜</Name></ProductType></ProductTypes>"
                     + "<Dishes><Dish><ProductCode>101</ProductCode><ProductTypeId>1</ProductTypeId><ProductName>宫保鸡丁</ProductName>"
-                    + "<Price>28</Price><Unit>份</Unit><ShortName>GBJD</ShortName></Dish></Dishes>")));
+                    + "<Price>28</Price><Unit>份</Unit><ShortName>GBJD</ShortName></Dish>"
+                    + "<Dish><ProductCode>201</ProductCode><ProductTypeId>1</ProductTypeId><ProductName>拍黄瓜</ProductName>"
+                    + "<Price>12</Price><Unit>盘</Unit><ShortName>黄瓜</ShortName></Dish></Dishes>")));
 
                 string n = Environment.NewLine;
                 Assert.Equal("B01 牡丹厅    01" + n, Station.Read("包房名称表.txt"));
                 Assert.Equal("0010101宫保鸡丁          " + string.Concat(System.Linq.Enumerable.Repeat("   28.00", 4))
-                    + "份  份  份  份  " + new string(' ', 30) + "GBJD" + n, Station.Read("菜品表.TXT"));
+                    + "份  份  份  份  " + new string(' ', 30) + "GBJD" + n
+                    + "0020101拍黄瓜            " + string.Concat(System.Linq.Enumerable.Repeat("   12.00", 4))
+                    + "盘  盘  盘  盘  " + new string(' ', 30) + "黄瓜" + n, Station.Read("菜品表.TXT"));
                 Assert.Equal("01热菜      " + n, Station.Read("菜品类别表.TXT"));
             }
         }
