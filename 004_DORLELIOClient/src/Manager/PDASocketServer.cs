@@ -165,18 +165,19 @@ namespace DORLELIO.Client.Manager
 
                             // A reply split across packets is read on until it holds a whole XML
                             // document, or the station closes the connection.
+                            // Each pass decodes all the bytes received so far.
                             MemoryStream reply = new MemoryStream();
                             reply.Write(result, 0, bSum);
-                            while (bSum > 0 && !IsWholeReply(Encoding.UTF8.GetString(reply.ToArray())))
+                            string strResult = Encoding.UTF8.GetString(reply.ToArray());
+                            while (bSum > 0 && !IsWholeReply(strResult))
                             {
                                 bSum = client.Receive(result);
                                 reply.Write(result, 0, bSum);
+                                strResult = Encoding.UTF8.GetString(reply.ToArray());
                             }
 
-                            // Decodes the bytes received; the cut below keeps text up to the last
-                            // '>'. With no '>' in the reply, the result is an empty string.
-                            string strResult = Encoding.UTF8.GetString(reply.ToArray());
-
+                            // The cut keeps text up to the last '>'. With no '>' in the reply, the
+                            // result is an empty string.
                             strResult = strResult.Substring(0, strResult.LastIndexOf(">") + 1).Trim();
 
 
