@@ -30,10 +30,8 @@ namespace PdaRelay.Tests
         [Fact]
         public void StationLoginCheck_TakesTheAccountFromTheSetting()
         {
-            string file = System.IO.Path.Combine(Station.Dir, "mivelia_setting.xml");
-            System.IO.File.WriteAllText(file, "<MiveliaSetting><WxFileDir>" + System.IO.Path.Combine(Station.Dir, "BL47")
-                + "</WxFileDir><LoginPassword>1234</LoginPassword><LoginUserId>counter</LoginUserId></MiveliaSetting>");
-            try
+            Station.WithSetting("mivelia_setting.xml",
+                "<MiveliaSetting><LoginPassword>1234</LoginPassword><LoginUserId>counter</LoginUserId></MiveliaSetting>", () =>
             {
                 using (Joined part = Mivelia())
                 {
@@ -41,11 +39,7 @@ namespace PdaRelay.Tests
                     part.Pda.ProcessWxMessage(Station.Post(10));
                     Assert.Equal("1", Station.Read("DL.txt"));
                 }
-            }
-            finally
-            {
-                System.IO.File.Delete(file);
-            }
+            });
         }
 
         [Fact]

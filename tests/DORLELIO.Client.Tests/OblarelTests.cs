@@ -41,9 +41,8 @@ namespace PdaRelay.Tests
         [Fact]
         public void StationLoginCheck_TakesTheAccountFromTheSetting()
         {
-            string file = System.IO.Path.Combine(Station.Dir, "oblarel_setting.xml");
-            System.IO.File.WriteAllText(file, "<OblarelSetting><LoginUserId>0001</LoginUserId><LoginPassword>counter</LoginPassword></OblarelSetting>");
-            try
+            Station.WithSetting("oblarel_setting.xml",
+                "<OblarelSetting><LoginUserId>0001</LoginUserId><LoginPassword>counter</LoginPassword></OblarelSetting>", () =>
             {
                 using (Joined part = Oblarel())
                 {
@@ -51,11 +50,7 @@ namespace PdaRelay.Tests
                     part.Pda.ProcessWxMessage(Station.Post(10));
                     Assert.Equal("1", Station.Read("DL.txt"));
                 }
-            }
-            finally
-            {
-                System.IO.File.Delete(file);
-            }
+            });
         }
 
         [Fact]

@@ -53,6 +53,21 @@ namespace PdaRelay.Tests
             File.WriteAllText(Path.Combine(Txt, name), text, Gb2312);
         }
 
+        /// <summary>Runs action with the setting file name in the folder holding xml, then removes it.</summary>
+        public static void WithSetting(string name, string xml, Action action)
+        {
+            string file = Path.Combine(Dir, name);
+            File.WriteAllText(file, xml);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         public static string Read(string name)
         {
             return File.ReadAllText(Path.Combine(Txt, name), Gb2312);
