@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using DORLELIO.Client.Pda;
-using System.Data;
 
 namespace DORLELIO.Client.Manager
 {
@@ -32,13 +31,11 @@ namespace DORLELIO.Client.Manager
         private MessageManager messageManager;
         private IPda pda;
         private PdaSetting pdaSetting;
-        private PdaSetting setting;
 
         private PdaSocketServer()
         {
             clients = new List<Socket>();
             messageManager = MessageManager.GetInstance();
-            setting = ClientSettingManager.GetInstance().LoadSetting().PdaSetting;
 
             pda = PdaManager.GetInstance().Pda;
             pdaMessageManager = PdaManager.GetInstance().PdaMessageManager;
@@ -85,10 +82,7 @@ namespace DORLELIO.Client.Manager
         /// </summary>
         private void BeginListen()
         {
-            string host = "0.0.0.0";
-            int port = DEFAULT_PORT;
-            IPAddress add = IPAddress.Parse(host);
-            IPEndPoint point = new IPEndPoint(add, port);
+            IPEndPoint point = new IPEndPoint(IPAddress.Any, DEFAULT_PORT);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Bind(point);
 
@@ -132,7 +126,7 @@ namespace DORLELIO.Client.Manager
                 {
                     string messageToRES = messageinfo.RequestXmlMessage;
 
-                    string messageRType = messageinfo.RequestType;
+                    string requestType = messageinfo.RequestType;
 
                     logger.Info("执行请求-->" + Environment.NewLine + messageToRES);
 
@@ -185,7 +179,7 @@ namespace DORLELIO.Client.Manager
 
                             // A failure here is not a SocketException, so the outer handler
                             // catches it and the remaining stations are skipped.
-                            pda.ProcessResResponse(messageRType, strResult);
+                            pda.ProcessResResponse(requestType, strResult);
 
                             AddMessage("PDA消息中转传输完成, PDA操作成功");
 
@@ -225,7 +219,6 @@ namespace DORLELIO.Client.Manager
                         }
                     }
                 }
-                messageinfo = null;
                 return true;
             }
             catch (Exception ex)
