@@ -42,13 +42,13 @@ namespace DORLELIO.Client.Pda.Oblarel
     [DllImport("shell32.dll")]
     public static extern int ShellExecute(string hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
 
-    //Pda.Boli文件的路径
+    //基站程序WX.exe的路径
     string WxFilePath = "";
     string WxFileDir = "";
 
     public OblarelPda()
     {
-      // 调用BoliSettingManager.GetInstance().LoadSetting() 获取配置信息
+      // 调用OblarelSettingManager.GetInstance().LoadSetting() 获取配置信息
       setting = OblarelSettingManager.GetInstance().LoadSetting();
 
       WxFilePath = System.Environment.CurrentDirectory + @"\BL47\WX.exe";
@@ -140,7 +140,7 @@ namespace DORLELIO.Client.Pda.Oblarel
     {
       try
       {
-        PostMessage(wxHandle, 0x10, (int)0, (int)0);
+        PostMessage(wxHandle, 0x10, 0, 0);
       }
       catch (Exception ex)
       {
@@ -175,14 +175,14 @@ namespace DORLELIO.Client.Pda.Oblarel
         string msgType = tmp.Substring(0, 4).Trim(); // 前四位是类型
         deviceId = tmp.Substring(5, 3).Trim(); // 第6到8是PDA的Device编号
 
-        String userAccount = "";
+        String requestType = "";
         String tastes = "";
 
         switch (msgType)
         {
           //登录 DL? :PDA|MAC 第6到8是PDA的Device编号,TXT中的第11到14是用户ID，第15到22是密码 
           case "DL":
-            userAccount = "Login";
+            requestType = "Login";
             tmp = sr.ReadLine();
             userId = tmp.Substring(10, 4).Trim();
             passWord = tmp.Substring(14, 8).Trim();
@@ -202,47 +202,45 @@ namespace DORLELIO.Client.Pda.Oblarel
             loginUserName = userDic[deviceId];
             // Every request ends with a NUL terminator after the closing tag, which the message
             // manager's transport receives as part of the string.
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>"
               + "<Password>" + XmlText(passWord) + "</Password></PosRequest>" + "\0";
             break;
           // 开台
           case "KT":
-            userAccount = "Register";
+            requestType = "Register";
             tmp = sr.ReadLine();
             String tableNumber = tmp.Substring(0, 4).Trim();
             String numberOfPeople = tmp.Substring(5, 2).Trim();
 
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>"
               + "<TableNo>" + XmlText(tableNumber) + "</TableNo>"
               + "<GuestQuantity>" + XmlText(numberOfPeople) + "</GuestQuantity></PosRequest>" + "\0";
             break;
           // 包房转移
           case "HT":
-            userAccount = "MoveTable";
+            requestType = "MoveTable";
             tmp = sr.ReadLine();
 
-            // Columns 0-6 are written as FromTableNo and columns 8-14 as ToTableNo, whatever the
-            // local variable names say.
-            String destinationTable = tmp.Substring(0, 7).Trim();
-            String sourceTable = tmp.Substring(8, 7).Trim();
+            String fromTableNo = tmp.Substring(0, 7).Trim();
+            String toTableNo = tmp.Substring(8, 7).Trim();
 
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>"
-              + "<FromTableNo>" + XmlText(destinationTable) + "</FromTableNo>"
-              + "<ToTableNo>" + XmlText(sourceTable) + "</ToTableNo></PosRequest>" + "\0";
+              + "<FromTableNo>" + XmlText(fromTableNo) + "</FromTableNo>"
+              + "<ToTableNo>" + XmlText(toTableNo) + "</ToTableNo></PosRequest>" + "\0";
 
             break;
           // 合台 - BT
           case "BT":
-            userAccount = "UnionTable";
+            requestType = "UnionTable";
             tmp = sr.ReadLine();
 
             String targetTableNo = tmp.Substring(0, 7).Trim();
             String originalTableNo = tmp.Substring(8, 7).Trim();
 
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>"
               + "<UnionTableNo>" + XmlText(originalTableNo) + "</UnionTableNo>"
               + "<UnionTableNo>" + XmlText(targetTableNo) + "</UnionTableNo></PosRequest>" + "\0";
@@ -250,8 +248,8 @@ namespace DORLELIO.Client.Pda.Oblarel
             break;
           // 关台后未有餐单；DC* 为前标识，
           case "DC":
-            userAccount = "OrderDish";
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            requestType = "OrderDish";
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>";
             tmp = sr.ReadLine();
 
@@ -262,20 +260,20 @@ namespace DORLELIO.Client.Pda.Oblarel
             break;
           // 关台后已有餐单；JC* 为前标识，
           case "JC":
-            userAccount = "OrderDish";
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            requestType = "OrderDish";
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>";
             break;
           // 退菜
           case "TC":
-            userAccount = "ReverseDish";
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            requestType = "ReverseDish";
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>";
             break;
           // 账单查询
           case "ZDCX":
-            userAccount = "TableBill";
-            XmlRequestMessage = "<PosRequest type=\"" + userAccount + "\"><RequestId>" + requestId + "</RequestId>"
+            requestType = "TableBill";
+            XmlRequestMessage = "<PosRequest type=\"" + requestType + "\"><RequestId>" + requestId + "</RequestId>"
               + "<Waiter>" + XmlText(userDic[deviceId]) + "</Waiter>";
 
             tmp = sr.ReadLine();
@@ -285,7 +283,7 @@ namespace DORLELIO.Client.Pda.Oblarel
 
             XmlRequestMessage += "</PosRequest>" + "\0";
             break;
-          // ZZCC and DYDC read the table number but build no request; with userAccount empty they
+          // ZZCC and DYDC read the table number but build no request; with requestType empty they
           // fall through to the "unsupported command" reply.
           case "ZZCC":
             tmp = sr.ReadLine();
@@ -300,7 +298,7 @@ namespace DORLELIO.Client.Pda.Oblarel
             XmlRequestMessage = "";
             break;
           case "DX":
-            userAccount = "DX";
+            requestType = "DX";
             XmlRequestMessage = "";
             tmp = sr.ReadLine();
 
@@ -315,8 +313,7 @@ namespace DORLELIO.Client.Pda.Oblarel
             if (type != "200")
             {
               this.ProcessMessageTransferCommand(deviceId + " " + type + " " + message);
-              int result = 0;
-              SendMessageToWx(result);
+              SendMessageToWx(0);
             }
 
             break;
@@ -339,7 +336,7 @@ namespace DORLELIO.Client.Pda.Oblarel
           case "房台查询":
             break;
           default:
-            userAccount = "";
+            requestType = "";
             break;
         }
 
@@ -445,11 +442,11 @@ namespace DORLELIO.Client.Pda.Oblarel
 
         // Only a recognised POS request type is forwarded; empty types and DX go to the local
         // "unsupported command" reply.
-        if (userAccount != "" && userAccount != "DX")
+        if (requestType != "" && requestType != "DX")
         {
           // XML发送到传输中心
           PdaRequestMessage requestMessage = new PdaRequestMessage();
-          requestMessage.RequestType = userAccount;
+          requestMessage.RequestType = requestType;
           requestMessage.RequestId = requestId;
           requestMessage.RequestXmlMessage = XmlRequestMessage;
 
@@ -556,12 +553,11 @@ namespace DORLELIO.Client.Pda.Oblarel
         sr.Close();
 
         //设定返回内容
-        String fromUser = message;
         // DX.txt is overwritten with "device type message", so only the latest relayed message is
         // kept.
-        String WXFileInfo = WxFileDir + @"\TXT\DX.txt";
-        StreamWriter sw = new StreamWriter(WXFileInfo, false, Encoding.GetEncoding("GB2312"));
-        sw.Write(fromUser);
+        String dxFileName = WxFileDir + @"\TXT\DX.txt";
+        StreamWriter sw = new StreamWriter(dxFileName, false, Encoding.GetEncoding("GB2312"));
+        sw.Write(message);
         sw.Close();
       }
       catch (Exception ex)
@@ -619,9 +615,8 @@ namespace DORLELIO.Client.Pda.Oblarel
         String className = "01";
 
         //读取并验证XML内容
-        String xmlString = initData;
         XmlDocument xmlDocument = new XmlDocument();
-        xmlDocument.LoadXml(xmlString);
+        xmlDocument.LoadXml(initData);
         XmlNode rootNode = xmlDocument.DocumentElement;
 
         //生成包房名称表
@@ -710,7 +705,7 @@ namespace DORLELIO.Client.Pda.Oblarel
     {
       try
       {
-        String idss = "";
+        String tastes = "";
         // All-digit input is split into 3-digit taste codes; trailing digits short of a full code
         // are dropped, for example "001002" gives two codes and "0010" only one. Non-numeric input
         // is passed through as free text.
@@ -722,18 +717,18 @@ namespace DORLELIO.Client.Pda.Oblarel
           {
             if (i > 0)
             {
-              idss += ";";
+              tastes += ";";
             }
             // An unknown code throws KeyNotFoundException, and the whole field is replaced by a
             // fixed failure text rather than aborting the order.
-            idss += tastesDic[ids.Substring(i * 3, 3)];
+            tastes += tastesDic[ids.Substring(i * 3, 3)];
           }
         }
         else
         {
-          idss = ids;
+          tastes = ids;
         }
-        return idss.Trim();
+        return tastes.Trim();
       }
       catch (Exception ex)
       {
@@ -781,7 +776,7 @@ namespace DORLELIO.Client.Pda.Oblarel
     {
       try
       {
-        String idss = "";
+        String reasons = "";
         if (PdaUtil.Is_Number(ids.Trim()))
         {
           int len = ids.Trim().Length;
@@ -791,16 +786,16 @@ namespace DORLELIO.Client.Pda.Oblarel
           {
             if (i > 0)
             {
-              idss += ";";
+              reasons += ";";
             }
-            idss += reverseReasonDic[ids.Substring(i * 2, 2)];
+            reasons += reverseReasonDic[ids.Substring(i * 2, 2)];
           }
         }
         else
         {
-          idss = ids;
+          reasons = ids;
         }
-        return idss.Trim();
+        return reasons.Trim();
       }
       catch (Exception ex)
       {
@@ -1149,7 +1144,7 @@ namespace DORLELIO.Client.Pda.Oblarel
     {
       // The request number goes in lParam, the same slot WX used to send it, so WX knows which
       // R<n>.txt file is ready.
-      PostMessage(this.wxHandle, 1024 + 0x100, (int)0, messageParam);
+      PostMessage(this.wxHandle, 1024 + 0x100, 0, messageParam);
 
       return true;
     }
