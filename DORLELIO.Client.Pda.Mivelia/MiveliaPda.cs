@@ -43,8 +43,6 @@ namespace DORLELIO.Client.Pda.Mivelia
         //配置
         private MiveliaSetting setting = null;
         private IPdaMessageManager pdaMessageManager = null;
-        private int delayMinute = 0;
-        private int TargetFormHanle = 0;
         private int pdaRequestParam = 0;
 
         public MiveliaPda()
@@ -180,134 +178,134 @@ namespace DORLELIO.Client.Pda.Mivelia
             XmlElement root = xmlDoc.DocumentElement;
             // The result code is the second child of the reply's root element. Codes not listed
             // below leave strResp empty, so only the echoed first line is written back.
-            string mmCode = root.ChildNodes[1].InnerText; ;
+            string resultCode = root.ChildNodes[1].InnerText;
 
             switch (requestType)
             {
                 case "Login":
-                    if (mmCode == "210")
+                    if (resultCode == "210")
                     {
                         strResp = "\r\n1 " + loginUserName + "\r\n";
                     }
-                    else if (mmCode == "510")
+                    else if (resultCode == "510")
                     {
                         strResp = "\r\n0 密码错误\r\n";
                     }
-                    else if (mmCode == "511")
+                    else if (resultCode == "511")
                     {
                         strResp = "\r\n0 帐户错误\r\n";
                     }
                     break;
                 case "Register":
-                    if (mmCode == "220")
+                    if (resultCode == "220")
                     {
                         strResp = "\r\n开台成功!\r\n";
                     }
-                    else if (mmCode == "520")
+                    else if (resultCode == "520")
                     {
                         strResp = "\r\n开台-桌台未到\r\n";
                     }
-                    else if (mmCode == "521")
+                    else if (resultCode == "521")
                     {
                         strResp = "\r\n开台-桌台在用\r\n";
                     }
-                    else if (mmCode == "522")
+                    else if (resultCode == "522")
                     {
                         strResp = "\r\n开台-桌台已经被预订\r\n";
                     }
-                    else if (mmCode == "523")
+                    else if (resultCode == "523")
                     {
                         strResp = "\r\n开台-桌台未清\r\n";
                     }
                     break;
                 case "MoveTable":
-                    if (mmCode == "250")
+                    if (resultCode == "250")
                     {
                         strResp = "\r\n换台成功！\r\n";
                     }
-                    else if (mmCode == "550")
+                    else if (resultCode == "550")
                     {
                         strResp = "\r\n转台-原始桌台不存在\r\n";
                     }
-                    else if (mmCode == "552")
+                    else if (resultCode == "552")
                     {
                         strResp = "\r\n转台-原始桌台没有被使用\r\n";
                     }
-                    else if (mmCode == "551")
+                    else if (resultCode == "551")
                     {
                         strResp = "\r\n转台-目标桌台不存在\r\n";
                     }
-                    else if (mmCode == "553")
+                    else if (resultCode == "553")
                     {
                         strResp = "\r\n转台-目标桌台禁用中\r\n";
                     }
                     break;
                 case "UnionTable":
-                    if (mmCode == "260")
+                    if (resultCode == "260")
                     {
                         strResp = "\r\n并台成功\r\n ";
                     }
-                    else if (mmCode == "562")
+                    else if (resultCode == "562")
                     {
                         strResp = "\r\n并台-子桌台不存在\r\n";
                     }
-                    else if (mmCode == "563")
+                    else if (resultCode == "563")
                     {
                         strResp = "\r\n并台-子桌台未被使用\r\n";
                     }
-                    else if (mmCode == "560")
+                    else if (resultCode == "560")
                     {
                         strResp = "\r\n并台-目标桌台不存在\r\n";
                     }
-                    else if (mmCode == "561")
+                    else if (resultCode == "561")
                     {
                         strResp = "\r\n并台-目标桌台未被使用\r\n";
                     }
                     break;
                 case "OrderDish":
-                    if (mmCode == "230")
+                    if (resultCode == "230")
                     {
                         strResp = "\r\n点菜成功\r\n";
                     }
-                    else if (mmCode == "530")
+                    else if (resultCode == "530")
                     {
                         strResp = "\r\n点菜-桌台不存在\r\n";
                     }
-                    else if (mmCode == "531")
+                    else if (resultCode == "531")
                     {
                         strResp = "\r\n点菜-桌台没有客人消费\r\n";
                     }
-                    else if (mmCode == "532")
+                    else if (resultCode == "532")
                     {
                         strResp = "\r\n点菜-商品编码错误\r\n";
                     }
-                    else if (mmCode == "533")
+                    else if (resultCode == "533")
                     {
                         strResp = "\r\n点菜-商品已经禁用\r\n";
                     }
                     break;
                 case "ReverseDish":
-                    if (mmCode == "240")
+                    if (resultCode == "240")
                     {
                         strResp = "\r\n退菜成功\r\n";
                     }
-                    else if (mmCode == "540")
+                    else if (resultCode == "540")
                     {
                         strResp = "\r\n退菜-台号不存在\r\n";
                     }
-                    else if (mmCode == "541")
+                    else if (resultCode == "541")
                     {
                         strResp = "\r\n退菜-台号错误\r\n";
                     }
-                    else if (mmCode == "542")
+                    else if (resultCode == "542")
                     {
                         strResp = "\r\n要退的菜不存在\r\n";
                     }
-                    else if (mmCode == "543")
+                    else if (resultCode == "543")
                     {
                         strResp = "\r\n要退的菜不存在\r\n";
                     }
-                    else if (mmCode == "544")
+                    else if (resultCode == "544")
                     {
                         strResp = "\r\n没有足够数量可退的菜\r\n";
                     }
@@ -344,12 +342,12 @@ namespace DORLELIO.Client.Pda.Mivelia
                 strDL = readDLTXT.ReadLine();
                 readDLTXT.Close();
 
-                // Expects a 4-char code, a separator, then a user id from column 5 onward, and
+                // Expects a 4-char password, a separator, then a user id from column 5 onward, and
                 // writes "1" or "0" back into the same file.
-                string strMm = strDL.Substring(0, 4).Trim();
-                string strUid = strDL.Substring(5).Trim();
+                string password = strDL.Substring(0, 4).Trim();
+                string userId = strDL.Substring(5).Trim();
                 string strInfo;
-                if (strMm == setting.LoginPassword && strUid == setting.LoginUserId)
+                if (password == setting.LoginPassword && userId == setting.LoginUserId)
                 {
                     strInfo = "1";
                 }
@@ -452,7 +450,6 @@ namespace DORLELIO.Client.Pda.Mivelia
             //初始化
             string xmlMsg = "";
             string waiter = "";
-            string txtCommand = "";
 
             StreamReader readRequestTXT = null;
             try
@@ -463,13 +460,13 @@ namespace DORLELIO.Client.Pda.Mivelia
                 string strTopTable = readRequestTXT.ReadLine();
                 // Line 1 is fixed-width: a 4-char command in columns 0–3 and a 3-char waiter field
                 // in 5–7. A shorter line makes Substring throw, and the catch returns false.
-                string mains = strTopTable.Substring(0, 4).Trim();
-                string maq = strTopTable.Substring(5, 3).Trim();
+                string msgType = strTopTable.Substring(0, 4).Trim();
+                string deviceId = strTopTable.Substring(5, 3).Trim();
 
-                waiter = maq;
+                waiter = deviceId;
                 string strLine = "";
                 string requestType = "";
-                switch (mains)
+                switch (msgType)
                 {
                     case "DL":
                         #region "DL 登录"
@@ -695,8 +692,6 @@ namespace DORLELIO.Client.Pda.Mivelia
                 sw.Write(strTopTable + strInfo);
                 sw.Close();
                 logger.Info("执行返回给PDA的操作:" + strInfo);
-
-                sw.Close();
                 return true;
             }
             catch (Exception ex)
@@ -723,10 +718,9 @@ namespace DORLELIO.Client.Pda.Mivelia
         /// </summary>
         private bool InitBaseTxtData(string initData)
         {
-            string xmlMsg = initData;
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            xmlDoc.LoadXml(xmlMsg);
+            xmlDoc.LoadXml(initData);
             XmlNode root = xmlDoc.FirstChild;
 
             string strTableData = "";
@@ -807,8 +801,7 @@ namespace DORLELIO.Client.Pda.Mivelia
                 string note = "";
                 if (ids.Contains("|"))
                 {
-                    string[] idstaste = new string[2];
-                    idstaste = ids.Split('|');//备注在前,口味编码在后
+                    string[] idstaste = ids.Split('|');//备注在前,口味编码在后
                     note = idstaste[0];
                     int idsLength = idstaste[1].Trim().Length;
                     idsLength = idsLength / 3 * 3;
@@ -823,14 +816,14 @@ namespace DORLELIO.Client.Pda.Mivelia
                 }
                 else if (PdaUtil.Is_Number(ids.Trim()))
                 {
-                    int idsLength2 = ids.Trim().Length;
-                    idsLength2 = idsLength2 / 3 * 3;
-                    for (int idCount2 = 0; idCount2 < idsLength2 / 3; idCount2++)
+                    int idsLength = ids.Trim().Length;
+                    idsLength = idsLength / 3 * 3;
+                    for (int idCount = 0; idCount < idsLength / 3; idCount++)
                     {
                         // Without a bar, the whole field is read as back-to-back 3-char codes,
                         // each followed by ";". Example: "001002" gives two names, each followed
                         // by ";". Leftover chars past a multiple of 3 are ignored.
-                        tastes = tastes + tastesDic[ids.Substring(idCount2 * 3, 3)] + ";";
+                        tastes = tastes + tastesDic[ids.Substring(idCount * 3, 3)] + ";";
                     }
                 }
                 else
@@ -897,12 +890,12 @@ namespace DORLELIO.Client.Pda.Mivelia
         /// <returns></returns>
         private string PadString(string str, int length, char ch, bool padLeft)
         {
-            int SpaceNum = 0;
+            int wideCount = 0;
 
-            foreach (char chrTemp in str)
+            foreach (char c in str)
             {
-                if (chrTemp >= 0x4E00 && chrTemp <= 0x9FA5 || chrTemp >= 0xFF00 && chrTemp <= 0xFFEF)
-                    SpaceNum += 1;
+                if (c >= 0x4E00 && c <= 0x9FA5 || c >= 0xFF00 && c <= 0xFFEF)
+                    wideCount += 1;
             }
 
             if (padLeft)
@@ -912,11 +905,11 @@ namespace DORLELIO.Client.Pda.Mivelia
                 // "宫保鸡丁" with length 10 pads to 6 chars, giving 4×2 + 2 = 10 bytes. The result is
                 // never truncated here, so callers that need an exact width add Substring, and a
                 // string already wider than the field stays wide.
-                str = str.PadLeft(length - SpaceNum, ch);
+                str = str.PadLeft(length - wideCount, ch);
             }
             else
             {
-                str = str.PadRight(length - SpaceNum, ch);
+                str = str.PadRight(length - wideCount, ch);
             }
             return str;
         }
