@@ -814,7 +814,7 @@ namespace DORLELIO.Client.Pda.Mivelia
                         tastes += tastesDic[ids.Substring(ids.IndexOf('|') + idCount * 3 + 1, 3)];  
                     }
                 }
-                else if (PdaUtil.Is_Number(ids.Trim()))
+                else if (PdaUtil.IsNumber(ids.Trim()))
                 {
                     int idsLength = ids.Trim().Length;
                     idsLength = idsLength / 3 * 3;

@@ -709,7 +709,7 @@ namespace DORLELIO.Client.Pda.Oblarel
         // All-digit input is split into 3-digit taste codes; trailing digits short of a full code
         // are dropped, for example "001002" gives two codes and "0010" only one. Non-numeric input
         // is passed through as free text.
-        if (PdaUtil.Is_Number(ids.Trim()))
+        if (PdaUtil.IsNumber(ids.Trim()))
         {
           int iTastesLength = ids.Trim().Length;
           iTastesLength = (iTastesLength / 3) * 3;
@@ -777,7 +777,7 @@ namespace DORLELIO.Client.Pda.Oblarel
       try
       {
         String reasons = "";
-        if (PdaUtil.Is_Number(ids.Trim()))
+        if (PdaUtil.IsNumber(ids.Trim()))
         {
           int len = ids.Trim().Length;
           len = (len / 2) * 2;

@@ -13,7 +13,7 @@ namespace DORLELIO.Client.Pda
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        public static bool IsNatural_Number(string str)
+        public static bool IsAlphanumeric(string str)
         {
             //定义验证用的正则表达式
             System.Text.RegularExpressions.Regex r =
@@ -29,7 +29,7 @@ namespace DORLELIO.Client.Pda
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        public static bool Is_Number(string str)
+        public static bool IsNumber(string str)
         {
             //定义验证用的正则表达式
             System.Text.RegularExpressions.Regex r =

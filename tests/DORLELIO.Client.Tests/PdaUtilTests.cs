@@ -26,10 +26,10 @@ namespace PdaRelay.Tests
             Assert.Equal(3723, PdaUtil.GetCallTimeSpan("01:02:03"));
             Assert.Equal(12.5, PdaUtil.GetMoney("12.5"));
             Assert.Equal("01012345", PdaUtil.GetPhoneNo("(010) 123-45"));
-            Assert.True(PdaUtil.Is_Number("001002"));
-            Assert.False(PdaUtil.Is_Number("001a"));
-            Assert.True(PdaUtil.IsNatural_Number("A01"));
-            Assert.False(PdaUtil.IsNatural_Number("A-1"));
+            Assert.True(PdaUtil.IsNumber("001002"));
+            Assert.False(PdaUtil.IsNumber("001a"));
+            Assert.True(PdaUtil.IsAlphanumeric("A01"));
+            Assert.False(PdaUtil.IsAlphanumeric("A-1"));
         }
 
         [Fact]
