@@ -1162,13 +1162,13 @@ namespace DORLELIO.Client.Pda.Oblarel
       {
         // Each line is "device,user". A line with no comma throws, and a repeated device throws,
         // which stops loading at that line; entries read before it are kept.
-        String[] tmpStrs = File.ReadAllLines(fileName, Encoding.UTF8);
-        foreach (String tmpStr in tmpStrs)
+        String[] lines = File.ReadAllLines(fileName, Encoding.UTF8);
+        foreach (String line in lines)
         {
-          if (tmpStr != "")
+          if (line != "")
           {
-            String[] tmpStr1 = tmpStr.Split(',');
-            result.Add(tmpStr1[0], tmpStr1[1]);
+            String[] fields = line.Split(',');
+            result.Add(fields[0], fields[1]);
           }
         }
       }
