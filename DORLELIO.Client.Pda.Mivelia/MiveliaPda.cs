@@ -458,8 +458,9 @@ namespace DORLELIO.Client.Pda.Mivelia
                 //开始处理数据
                 string requestId = CreateRequestId();
                 string strTopTable = readRequestTXT.ReadLine();
-                // Line 1 is fixed-width: a 4-char command in columns 0–3 and a 3-char waiter field
-                // in 5–7. A shorter line makes Substring throw, and the catch returns false.
+                // Line 1 is fixed-width: a 4-char command in columns 0–3 and the 3-char device
+                // number in 5–7, sent as the waiter where the request gives none. A shorter line
+                // makes Substring throw, and the catch returns false.
                 string msgType = strTopTable.Substring(0, 4).Trim();
                 string deviceId = strTopTable.Substring(5, 3).Trim();
 
