@@ -155,20 +155,20 @@ namespace DORLELIO.Client.Manager
                             client.Send(Encoding.UTF8.GetBytes(messageToRES));
                             byte[] result = new byte[1024000];
 
-                            int bSum = client.Receive(result);
+                            int bSum;
+                            string strResult;
 
                             // A reply split across packets is read on until it holds a whole XML
                             // document, or the station closes the connection.
                             // Each pass decodes all the bytes received so far.
                             MemoryStream reply = new MemoryStream();
-                            reply.Write(result, 0, bSum);
-                            string strResult = Encoding.UTF8.GetString(reply.ToArray());
-                            while (bSum > 0 && !IsWholeReply(strResult))
+                            do
                             {
                                 bSum = client.Receive(result);
                                 reply.Write(result, 0, bSum);
                                 strResult = Encoding.UTF8.GetString(reply.ToArray());
                             }
+                            while (bSum > 0 && !IsWholeReply(strResult));
 
                             // The cut keeps text up to the last '>'. With no '>' in the reply, the
                             // result is an empty string.
